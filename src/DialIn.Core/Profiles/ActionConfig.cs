@@ -1,0 +1,6 @@
+namespace DialIn.Core.Profiles;
+
+public class ActionConfig
+{
+    public string Type { get; set; } = "";
+}
