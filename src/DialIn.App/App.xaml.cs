@@ -45,7 +45,7 @@ public partial class App : Application
 
         var dataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "DialIn");
         _settings = new SettingsManager(Path.Combine(dataDir, "settings.json"));
-        _settings.Update(s => s.StartWithWindows = StartupManager.IsStartupEnabled());
+        _settings.Current.StartWithWindows = StartupManager.IsStartupEnabled();
         _profiles = new ProfileManager(Path.Combine(dataDir, "profiles"));
         var dial = new DialDevice();
         DialInHub.SetServices(_profiles, new HapticEngine(dial), _settings);
