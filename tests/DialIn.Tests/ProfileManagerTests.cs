@@ -18,6 +18,19 @@ public class ProfileManagerTests
     }
 
     [Fact]
+    public void MalformedProfileFileIsSkipped()
+    {
+        File.WriteAllText(Path.Combine(_folder, "Default.json"), """{"name":"Default",""");
+        Assert.Equal("Default", new ProfileManager(_folder).ActiveProfile.Name);
+
+        File.WriteAllText(Path.Combine(_folder, "work.json"), """{"name":"Work","layers":[{"name":"Edit"}]}""");
+        var manager = new ProfileManager(_folder);
+        Assert.Equal("Work", manager.ActiveProfile.Name);
+        Assert.Equal(["Work"], manager.Profiles.Keys);
+        Assert.Equal("""{"name":"Default",""", File.ReadAllText(Path.Combine(_folder, "Default.json")));
+    }
+
+    [Fact]
     public void SwitchingIgnoresUnknownProfileAndLayerOutOfRange()
     {
         File.WriteAllText(Path.Combine(_folder, "work.json"), """{"name":"Work","layers":[{"name":"Edit"},{"name":"Zoom"}]}""");
