@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 namespace DialIn.App.Services;
 
 /// <summary>
-/// 진단 및 폭발 추적을 위한 파일 기반 로거.
+/// 진단 및 크래시 추적을 위한 파일 기반 로거.
 /// 로그는 %APPDATA%\DialIn\logs\ 에 기록됩니다.
 /// </summary>
 public static class Log
