@@ -47,7 +47,7 @@ public partial class RadialMenuWindow : Window
         var fadeIn = new DoubleAnimation(0, 1, TimeSpan.FromMilliseconds(150));
         var storyboard = new Storyboard();
         storyboard.Children.Add(fadeIn);
-        Storyboard.SetTargetProperty(fadeIn, new System.Windows.PropertyPath("Opacity"));
+        Storyboard.SetTargetProperty(fadeIn, new PropertyPath("Opacity"));
         storyboard.Begin(this);
     }
 
@@ -74,7 +74,7 @@ public partial class RadialMenuWindow : Window
         var fadeOut = new DoubleAnimation(1, 0, TimeSpan.FromMilliseconds(150));
         var storyboard = new Storyboard();
         storyboard.Children.Add(fadeOut);
-        Storyboard.SetTargetProperty(fadeOut, new System.Windows.PropertyPath("Opacity"));
+        Storyboard.SetTargetProperty(fadeOut, new PropertyPath("Opacity"));
         storyboard.Completed += (_, _) => base.Hide();
         storyboard.Begin(this);
     }
