@@ -69,7 +69,7 @@ public partial class RadialMenuWindow : Window
         }
     }
 
-    public void Hide()
+    public new void Hide()
     {
         var fadeOut = new DoubleAnimation(1, 0, TimeSpan.FromMilliseconds(150));
         var storyboard = new Storyboard();
